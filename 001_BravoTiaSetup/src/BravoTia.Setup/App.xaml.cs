@@ -1,0 +1,92 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace BravoTia.Setup;
+
+public partial class App : Application
+{
+    protected override async void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+
+        var options = LaunchOptions.Parse(e.Args);
+
+        if (options.Mode == SetupMode.Uninstall)
+        {
+            var targetDir = options.InstallDir ?? InstallerEngine.TryGetRegisteredInstallLocation() ?? InstallerEngine.GetDefaultInstallDir();
+            options = options with { InstallDir = targetDir };
+
+            if (InstallerEngine.RequiresElevationForUninstall(targetDir))
+            {
+                Shutdown(await InstallerEngine.RelaunchElevatedAsync(options));
+                return;
+            }
+
+            if (!options.TempRun && InstallerEngine.IsCurrentProcessInside(targetDir))
+            {
+                var exitCode = await InstallerEngine.RelaunchTemporaryUninstallerAsync(options);
+                Shutdown(exitCode);
+                return;
+            }
+        }
+
+        if (options.IsSilent)
+        {
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            var silentExitCode = await RunSilentSetupAsync(options);
+            Shutdown(silentExitCode);
+            return;
+        }
+
+        var window = new MainWindow(options);
+        MainWindow = window;
+        window.Show();
+    }
+
+    private static async Task<int> RunSilentSetupAsync(LaunchOptions options)
+    {
+        try
+        {
+            var status = new SilentProgress<string>();
+            var progress = new SilentProgress<double>();
+
+            if (options.Mode == SetupMode.Uninstall)
+            {
+                await InstallerEngine.UninstallAsync(new UninstallerOptions(
+                        options.InstallDir ?? InstallerEngine.TryGetRegisteredInstallLocation() ?? InstallerEngine.GetDefaultInstallDir(),
+                        options.RemoveUserData,
+                        options.TempRun),
+                    status,
+                    progress,
+                    CancellationToken.None);
+            }
+            else
+            {
+                await InstallerEngine.InstallAsync(new InstallerOptions(
+                        options.InstallDir ?? InstallerEngine.TryGetRegisteredInstallLocation() ?? InstallerEngine.GetDefaultInstallDir(),
+                        CreateDesktopShortcut: true,
+                        CreateStartMenuShortcut: true,
+                        LaunchAfterInstall: true,
+                        AutoBackup: false),
+                    status,
+                    progress,
+                    CancellationToken.None);
+            }
+
+            return 0;
+        }
+        catch
+        {
+            return 1;
+        }
+    }
+
+    private sealed class SilentProgress<T> : IProgress<T>
+    {
+        public void Report(T value)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BravoTia.Setup;
+
+public enum SetupMode
+{
+    Install,
+    Uninstall,
+}

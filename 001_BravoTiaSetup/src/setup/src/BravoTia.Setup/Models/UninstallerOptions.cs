@@ -1,0 +1,6 @@
+namespace BravoTia.Setup;
+
+public sealed record UninstallerOptions(
+    string InstallDir,
+    bool RemoveUserData,
+    bool TempRun);

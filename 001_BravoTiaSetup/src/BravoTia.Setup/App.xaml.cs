@@ -67,9 +67,9 @@ public partial class App : Application
                 await InstallerEngine.InstallAsync(new InstallerOptions(
                         options.InstallDir ?? InstallerEngine.TryGetRegisteredInstallLocation() ?? InstallerEngine.GetDefaultInstallDir(),
                         CreateDesktopShortcut: true,
-                        CreateStartMenuShortcut: true,
-                        LaunchAfterInstall: true,
-                        AutoBackup: false),
+                        CreateQuickLaunchShortcut: false,
+                        CreateStartMenuShortcuts: true,
+                        LaunchAfterInstall: true),
                     status,
                     progress,
                     CancellationToken.None);

@@ -80,7 +80,7 @@ public partial class MainWindow : Window
                 SetupProgressBar.Value = Math.Clamp(value * 100d, 0d, 100d);
             });
 
-            await InstallerEngine.InstallAsync(options, progress, value);
+            await InstallerEngine.InstallAsync(options, progress, value, CancellationToken.None);
             _installedAppDir = options.InstallDir;
             _launchAfterFinish = options.LaunchAfterInstall;
             StatusTextBlock.Text = T("InstallSucceeded");
@@ -124,7 +124,7 @@ public partial class MainWindow : Window
                 SetupProgressBar.Value = Math.Clamp(value * 100d, 0d, 100d);
             });
 
-            await InstallerEngine.UninstallAsync(options, progress, value);
+            await InstallerEngine.UninstallAsync(options, progress, value, CancellationToken.None);
             StatusTextBlock.Text = T("UninstallSucceeded");
             MarkDone();
         }

@@ -38,7 +38,7 @@ public sealed class SeoAnalyzerService
         long byteCount;
         string html;
 
-        if (request.SourceKind == AnalysisSourceKind.Url)
+        if (request.SourceKind == AnalysisSourceKind.Online)
         {
             var initialUri = NormalizeUrl(request.Address);
             fetch = await FetchWithRedirectsAsync(initialUri, cancellationToken);
@@ -164,7 +164,8 @@ public sealed class SeoAnalyzerService
                 .OrderBy(issue => issue.Severity)
                 .ThenByDescending(issue => issue.Penalty)
                 .ToList(),
-            Metrics = BuildMetrics(facts, statusCode, discovery, loadTime, byteCount, fetch)
+            Metrics = BuildMetrics(facts, statusCode, discovery, loadTime, byteCount, fetch),
+            InternalLinkUrls = facts.InternalLinkUrls
         };
     }
 

@@ -1,0 +1,9 @@
+namespace BravoTia.App.Models;
+
+public enum AnalysisSourceKind
+{
+    Online,
+    LocalFile,
+}
+
+public sealed record AnalysisRequest(AnalysisSourceKind SourceKind, string Address);

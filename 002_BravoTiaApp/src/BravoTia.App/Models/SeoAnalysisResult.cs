@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace BravoTia.App.Models;
 
 public enum SeoIssueSeverity
@@ -27,6 +29,7 @@ public sealed record SeoAnalysisResult
 {
     public required string Source { get; init; }
     public required AnalysisSourceKind SourceKind { get; init; }
+    public HttpStatusCode? StatusCode { get; init; }
     public required int Score { get; init; }
     public required TimeSpan LoadTime { get; init; }
     public required long PageSizeBytes { get; init; }

@@ -153,6 +153,7 @@ public sealed class SeoAnalyzerService
         {
             Source = fetch?.FinalUri.ToString() ?? pageUri?.ToString() ?? Path.GetFullPath(request.Address.Trim().Trim('"')),
             SourceKind = request.SourceKind,
+            StatusCode = statusCode,
             Score = score,
             LoadTime = loadTime,
             PageSizeBytes = byteCount,

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
+using System.Windows;
 using BravoTia.App.Models;
 using BravoTia.App.Services;
 using Microsoft.Win32;

@@ -47,6 +47,8 @@ public sealed class HtmlDocumentFacts
         var elements = root.Descendants().Where(node => node.NodeType == HtmlNodeType.Element).ToList();
         List<HtmlNode> All(string name) => elements.Where(node => node.Name == name).ToList();
         var metas = All("meta");
+        var links = All("link");
+        var anchors = All("a").Where(anchor => Attribute(anchor, "href") is not null).ToList();
         string? MetaContent(string attribute, string value) => metas
             .Where(meta => string.Equals(Attribute(meta, attribute)?.Trim(), value, StringComparison.OrdinalIgnoreCase))
             .Select(meta => Attribute(meta, "content")?.Trim())
@@ -90,7 +92,7 @@ public sealed class HtmlDocumentFacts
         HasRobotsUnavailableAfter = directives.Any(directive => directive.StartsWith("unavailable_after", StringComparison.Ordinal));
         DataNoSnippetCount = elements.Count(node => node.Attributes.Contains("data-nosnippet"));
 
-        var canonicals = All("link").Where(link => HasToken(Attribute(link, "rel"), "canonical")).ToList();
+        var canonicals = links.Where(link => HasToken(Attribute(link, "rel"), "canonical")).ToList();
         CanonicalCount = canonicals.Count;
         CanonicalUrl = NullIfBlank(canonicals.Select(link => Attribute(link, "href")?.Trim()).FirstOrDefault());
         CanonicalInHead = canonicals.Count > 0 && canonicals.All(InHead);
@@ -98,7 +100,7 @@ public sealed class HtmlDocumentFacts
         CanonicalHasFragment = CanonicalUrl?.Contains('#') == true;
         CanonicalUsesHttp = CanonicalUrl?.StartsWith("http://", StringComparison.OrdinalIgnoreCase) == true;
 
-        var hreflangs = All("link")
+        var hreflangs = links
             .Where(link => HasToken(Attribute(link, "rel"), "alternate") && Attribute(link, "hreflang") is not null)
             .Select(link => Attribute(link, "hreflang")!.Trim())
             .ToList();
@@ -143,7 +145,7 @@ public sealed class HtmlDocumentFacts
             .ToHashSet(StringComparer.Ordinal);
         var hiddenElements = elements.Where(IsHiddenByStyle).ToList();
         var internalLinks = new List<string>();
-        foreach (var anchor in All("a").Where(anchor => Attribute(anchor, "href") is not null))
+        foreach (var anchor in anchors)
         {
             var href = Attribute(anchor, "href")!.Trim();
             var rel = Attribute(anchor, "rel");
@@ -221,7 +223,7 @@ public sealed class HtmlDocumentFacts
 
         var scripts = All("script").Where(script => !jsonLd.Contains(script)).ToList();
         ScriptCount = scripts.Count(script => !string.IsNullOrWhiteSpace(Attribute(script, "src")));
-        StylesheetCount = All("link").Count(link => HasToken(Attribute(link, "rel"), "stylesheet"));
+        StylesheetCount = links.Count(link => HasToken(Attribute(link, "rel"), "stylesheet"));
         InlineScriptBytes = scripts.Where(script => string.IsNullOrWhiteSpace(Attribute(script, "src"))).Sum(script => (long)Encoding.UTF8.GetByteCount(script.InnerHtml));
         InlineStyleBytes = All("style").Sum(style => (long)Encoding.UTF8.GetByteCount(style.InnerHtml));
         BlockingHeadScriptCount = scripts.Count(script =>
@@ -245,7 +247,7 @@ public sealed class HtmlDocumentFacts
         HiddenTextWordCount = hiddenElements
             .Where(node => !hiddenElements.Any(other => other != node && IsAncestor(other, node)))
             .Sum(node => CountWords(VisibleText(node)));
-        HiddenLinkCount = All("a").Count(anchor => Attribute(anchor, "href") is not null && hiddenElements.Any(hidden => hidden == anchor || IsAncestor(hidden, anchor)));
+        HiddenLinkCount = anchors.Count(anchor => hiddenElements.Any(hidden => hidden == anchor || IsAncestor(hidden, anchor)));
         TinyTextElementCount = elements.Count(node =>
             TinyFontRegex.Match(Attribute(node, "style") ?? string.Empty) is { Success: true } match
             && double.Parse(match.Groups["size"].Value, System.Globalization.CultureInfo.InvariantCulture) < 4

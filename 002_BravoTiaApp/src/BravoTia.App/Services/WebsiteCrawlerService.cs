@@ -41,9 +41,10 @@ public sealed class WebsiteCrawlerService
                 && Uri.TryCreate(url, UriKind.Absolute, out var uri)
                 && string.Equals(uri.Host, host, StringComparison.OrdinalIgnoreCase)
                 && !AssetExtensions.Contains(Path.GetExtension(uri.AbsolutePath))
-                && seen.Add(WithoutFragment(uri).AbsoluteUri))
+                && WithoutFragment(uri) is var page
+                && seen.Add(page.AbsoluteUri))
             {
-                queue.Enqueue((WithoutFragment(uri), depth));
+                queue.Enqueue((page, depth));
             }
         }
 

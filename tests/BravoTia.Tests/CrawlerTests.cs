@@ -14,14 +14,15 @@ public sealed class CrawlerTests
         LoopbackSite? site = null;
         site = new LoopbackSite(path => path switch
         {
-            "/" => new SiteResponse(200, Page("/a", "/b#part", "/style.css", "/photo.JPG", "https://external.example/", "/broken")),
-            "/a" => new SiteResponse(200, Page("/", "/deep1")),
+            "/" => new SiteResponse(301, Location: site!.Url("/home")),
+            "/home" => new SiteResponse(200, Page("/a", "/b#part", "/style.css", "/photo.JPG", "https://external.example/", "/broken")),
+            "/a" => new SiteResponse(200, Page("/home", "/deep1")),
             "/b" => new SiteResponse(200, Page("/a")),
             "/deep1" => new SiteResponse(200, Page("/deep2")),
             "/deep2" or "/from-sitemap" => new SiteResponse(200, Page()),
             "/broken" => new SiteResponse(500, "error"),
             "/robots.txt" => new SiteResponse(200, $"Sitemap: {site!.Url("/sitemap.xml")}", "text/plain"),
-            "/sitemap.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/from-sitemap")}</loc></url><url><loc>https://other.example/x</loc></url></urlset>", "application/xml"),
+            "/sitemap.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/home")}</loc></url><url><loc>{site!.Url("/from-sitemap")}</loc></url><url><loc>https://other.example/x</loc></url></urlset>", "application/xml"),
             _ => null
         });
         using var _ = site;

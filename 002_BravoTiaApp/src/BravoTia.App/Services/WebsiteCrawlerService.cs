@@ -76,9 +76,11 @@ public sealed class WebsiteCrawlerService
                 continue;
             }
 
+            var landedOn = new Uri(analysis.Source);
+            seen.Add(WithoutFragment(landedOn).AbsoluteUri);
             if (depth == 0)
             {
-                host = new Uri(analysis.Source).Host;
+                host = landedOn.Host;
             }
 
             foreach (var link in analysis.InternalLinkUrls)

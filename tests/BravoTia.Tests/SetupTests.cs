@@ -64,4 +64,26 @@ public sealed class SetupTests
 
         Assert.Equal(message, error.Message);
     }
+
+    [Fact]
+    public async Task InstallKeepsAFolderWithOtherFilesAndClearsAnEarlierInstallation()
+    {
+        var other = Directory.CreateTempSubdirectory("bravotia-other-").FullName;
+        var notes = Path.Combine(other, "notes.txt");
+        File.WriteAllText(notes, "mine");
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => Install(other));
+        Assert.Equal("Der Installationsordner enthält fremde Dateien. Bitte einen leeren Ordner oder den bisherigen BravoTia-Ordner wählen.", refused.Message);
+        Assert.True(File.Exists(notes));
+
+        var earlier = Directory.CreateTempSubdirectory("bravotia-earlier-").FullName;
+        File.WriteAllText(Path.Combine(earlier, "BravoTia.App.exe"), "old");
+        var missingPayload = await Assert.ThrowsAsync<InvalidOperationException>(() => Install(earlier));
+        Assert.Equal("Der Installations-Payload wurde nicht gefunden. Bitte Setup-Paket neu erstellen.", missingPayload.Message);
+        Assert.Empty(Directory.EnumerateFileSystemEntries(earlier));
+        Directory.Delete(other, recursive: true);
+        Directory.Delete(earlier);
+
+        static Task Install(string folder) => InstallerEngine.InstallAsync(
+            new InstallerOptions(folder, true, false, true, false), new Progress<string>(), new Progress<double>(), CancellationToken.None);
+    }
 }

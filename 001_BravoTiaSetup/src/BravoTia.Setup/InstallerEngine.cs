@@ -160,6 +160,12 @@ internal static class InstallerEngine
             log.Report("Bereite Installationsordner vor.");
             if (Directory.Exists(options.InstallDir))
             {
+                if (!File.Exists(Path.Combine(options.InstallDir, AppExeName))
+                    && Directory.EnumerateFileSystemEntries(options.InstallDir).Any())
+                {
+                    throw new InvalidOperationException("Der Installationsordner enthält fremde Dateien. Bitte einen leeren Ordner oder den bisherigen BravoTia-Ordner wählen.");
+                }
+
                 DeleteDirectory(options.InstallDir);
             }
             Directory.CreateDirectory(options.InstallDir);

@@ -127,10 +127,20 @@ public partial class MainWindow : Window
             await InstallerEngine.UninstallAsync(options, progress, value, CancellationToken.None);
             StatusTextBlock.Text = T("UninstallSucceeded");
             MarkDone();
+            if (_launchOptions.Quiet)
+            {
+                Close();
+            }
         }
         catch (Exception ex)
         {
             StatusTextBlock.Text = T("UninstallFailed");
+            if (_launchOptions.Quiet)
+            {
+                Application.Current.Shutdown(1);
+                return;
+            }
+
             MessageBox.Show(this, SetupLocalization.TranslateEngineMessage(_language, ex.Message), T("SetupTitle"), MessageBoxButton.OK,
                 MessageBoxImage.Error);
             SetBusy(false);

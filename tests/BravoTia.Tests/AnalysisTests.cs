@@ -47,7 +47,7 @@ public sealed class AnalysisTests
         {
             "/old" => new SiteResponse(302, Location: "/page"),
             "/page" => new SiteResponse(200, "<html lang=\"en\"><head><title>A page</title></head><body><h1>A page</h1></body></html>", RobotsTag: "noindex"),
-            "/robots.txt" => new SiteResponse(200, $"User-agent: *\nDisallow: /page\nSitemap: {site!.Url("/sitemap.xml")}\n", "text/plain"),
+            "/robots.txt" => new SiteResponse(200, "User-agent: *\nDisallow: /page\nSitemap: /sitemap.xml\n", "text/plain"),
             "/sitemap.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/other")}</loc></url></urlset>", "application/xml"),
             _ => null
         });
@@ -66,6 +66,30 @@ public sealed class AnalysisTests
         Assert.Contains("URL not found in sitemap", titles);
         Assert.Contains("HTTPS is missing", titles);
         Assert.Contains("Disallow: /page", result.Issues.Single(issue => issue.Title.English == "robots.txt blocks this URL").Detail.English);
+    }
+
+    [Fact]
+    public async Task LargePageComesCompressedAndIsFoundThroughASitemapIndex()
+    {
+        LoopbackSite? site = null;
+        site = new LoopbackSite(path => path switch
+        {
+            "/page" => new SiteResponse(200, $"<html><head><title>A large page</title></head><body><h1>Large</h1><!--{new string('x', 120_000)}--></body></html>"),
+            "/sitemap.xml" => new SiteResponse(200, $"<sitemapindex><sitemap><loc>{site!.Url("/posts.xml")}</loc></sitemap><sitemap><loc>{site!.Url("/pages.xml")}</loc></sitemap></sitemapindex>", "application/xml"),
+            "/posts.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/post")}</loc></url></urlset>", "application/xml"),
+            "/pages.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/page")}</loc></url></urlset>", "application/xml"),
+            _ => null
+        });
+        using var _ = site;
+
+        var result = await new SeoAnalyzerService().AnalyzeAsync(new AnalysisRequest(AnalysisSourceKind.Online, site.Url("/page")));
+
+        Assert.Equal("A large page", result.PageTitle);
+        Assert.True(result.PageSizeBytes > 120_000);
+        var titles = result.Issues.Select(issue => issue.Title.English).ToList();
+        Assert.DoesNotContain("Compression not detected", titles);
+        Assert.DoesNotContain("URL not found in sitemap", titles);
+        Assert.Contains(result.Metrics, metric => metric.Label.English == "URL in sitemap" && metric.Value.English == "Yes");
     }
 
     [Fact]

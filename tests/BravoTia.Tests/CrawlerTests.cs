@@ -22,7 +22,8 @@ public sealed class CrawlerTests
             "/deep2" or "/from-sitemap" => new SiteResponse(200, Page()),
             "/broken" => new SiteResponse(500, "error"),
             "/robots.txt" => new SiteResponse(200, $"Sitemap: {site!.Url("/sitemap.xml")}", "text/plain"),
-            "/sitemap.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/home")}</loc></url><url><loc>{site!.Url("/from-sitemap")}</loc></url><url><loc>https://other.example/x</loc></url></urlset>", "application/xml"),
+            "/sitemap.xml" => new SiteResponse(200, $"<sitemapindex><sitemap><loc>{site!.Url("/pages.xml")}</loc></sitemap></sitemapindex>", "application/xml"),
+            "/pages.xml" => new SiteResponse(200, $"<urlset><url><loc>{site!.Url("/home")}</loc></url><url><loc>{site!.Url("/from-sitemap")}</loc></url><url><loc>https://other.example/x</loc></url></urlset>", "application/xml"),
             _ => null
         });
         using var _ = site;

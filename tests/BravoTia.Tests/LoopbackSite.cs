@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -6,7 +7,7 @@ namespace BravoTia.Tests;
 
 internal sealed record SiteResponse(int Status, string Body = "", string ContentType = "text/html; charset=utf-8", string? Location = null, string? RobotsTag = null);
 
-/// <summary>A small web site on 127.0.0.1 that answers each path from a table; unknown paths get 404.</summary>
+/// <summary>A small web site on 127.0.0.1 that answers each path from a table, gzipped when asked; unknown paths get 404.</summary>
 internal sealed class LoopbackSite : IDisposable
 {
     private readonly HttpListener _listener = new();
@@ -54,6 +55,13 @@ internal sealed class LoopbackSite : IDisposable
             context.Response.ContentType = answer.ContentType;
             if (answer.Location is not null) context.Response.RedirectLocation = answer.Location;
             if (answer.RobotsTag is not null) context.Response.Headers["X-Robots-Tag"] = answer.RobotsTag;
+            if (context.Request.Headers["Accept-Encoding"]?.Contains("gzip") == true)
+            {
+                using var packed = new MemoryStream();
+                using (var gzip = new GZipStream(packed, CompressionLevel.Fastest)) gzip.Write(bytes);
+                bytes = packed.ToArray();
+                context.Response.Headers["Content-Encoding"] = "gzip";
+            }
             await context.Response.OutputStream.WriteAsync(bytes);
             context.Response.Close();
         }

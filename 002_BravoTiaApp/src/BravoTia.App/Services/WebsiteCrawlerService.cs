@@ -116,14 +116,26 @@ public sealed class WebsiteCrawlerService
         return uri;
     }
 
-    private async Task<IReadOnlyList<string>> ReadSitemapAsync(string sitemapUrl, CancellationToken cancellationToken)
+    private async Task<IReadOnlyList<string>> ReadSitemapAsync(string sitemapUrl, CancellationToken cancellationToken, bool followIndex = true)
     {
         try
         {
             var sitemap = await _httpClient.GetStringAsync(sitemapUrl, cancellationToken);
-            return Regex.Matches(sitemap, @"<\s*loc\s*>\s*(?<url>.*?)\s*<\s*/\s*loc\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline)
+            var locations = Regex.Matches(sitemap, @"<\s*loc\s*>\s*(?<url>.*?)\s*<\s*/\s*loc\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline)
                 .Select(match => WebUtility.HtmlDecode(match.Groups["url"].Value.Trim()))
                 .ToList();
+            if (!followIndex || !Regex.IsMatch(sitemap, @"<\s*sitemapindex\b", RegexOptions.IgnoreCase))
+            {
+                return locations;
+            }
+
+            var pages = new List<string>();
+            foreach (var childSitemap in locations.Where(location => Uri.TryCreate(location, UriKind.Absolute, out _)))
+            {
+                pages.AddRange(await ReadSitemapAsync(childSitemap, cancellationToken, followIndex: false));
+            }
+
+            return pages;
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
         {

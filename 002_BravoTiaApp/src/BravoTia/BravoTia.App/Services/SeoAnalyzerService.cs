@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -1638,7 +1639,7 @@ public sealed class SeoAnalyzerService
             {
                 robotsFound = true;
                 robotsText = await robotsResponse.Content.ReadAsStringAsync(cancellationToken);
-                sitemap = ExtractSitemapUrl(robotsText);
+                sitemap = Uri.TryCreate(robotsUri, ExtractSitemapUrl(robotsText), out var robotsSitemap) ? robotsSitemap.ToString() : null;
                 robotsStatus = new LocalizedText("Gefunden", "Found");
             }
             else
@@ -1680,7 +1681,8 @@ public sealed class SeoAnalyzerService
                 {
                     sitemapChecked = true;
                     var sitemapText = await sitemapResponse.Content.ReadAsStringAsync(cancellationToken);
-                    sitemapContainsCurrentUrl = SitemapContainsUrl(sitemapText, pageUri);
+                    sitemapContainsCurrentUrl = SitemapContainsUrl(sitemapText, pageUri)
+                        || await SitemapIndexContainsUrlAsync(sitemapText, pageUri, cancellationToken);
                 }
             }
             catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
@@ -1706,6 +1708,7 @@ public sealed class SeoAnalyzerService
         for (var attempt = 0; attempt <= 10; attempt++)
         {
             using var request = new HttpRequestMessage(HttpMethod.Get, currentUri);
+            request.Headers.AcceptEncoding.ParseAdd("gzip, br");
             using var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
 
             if (IsRedirectStatus(response.StatusCode) && response.Headers.Location is not null)
@@ -1779,6 +1782,37 @@ public sealed class SeoAnalyzerService
                 && NormalizeForComparison(sitemapUri).Equals(target, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
+            }
+        }
+
+        return false;
+    }
+
+    private async Task<bool> SitemapIndexContainsUrlAsync(string sitemapText, Uri pageUri, CancellationToken cancellationToken)
+    {
+        if (!Regex.IsMatch(sitemapText, @"<\s*sitemapindex\b", RegexOptions.IgnoreCase))
+        {
+            return false;
+        }
+
+        foreach (Match match in Regex.Matches(sitemapText, @"<\s*loc\s*>\s*(?<url>.*?)\s*<\s*/\s*loc\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+        {
+            if (!Uri.TryCreate(WebUtility.HtmlDecode(match.Groups["url"].Value.Trim()), UriKind.Absolute, out var childSitemapUri))
+            {
+                continue;
+            }
+
+            try
+            {
+                using var childResponse = await _httpClient.GetAsync(childSitemapUri, cancellationToken);
+                if (childResponse.IsSuccessStatusCode
+                    && SitemapContainsUrl(await childResponse.Content.ReadAsStringAsync(cancellationToken), pageUri))
+                {
+                    return true;
+                }
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
             }
         }
 
@@ -1956,7 +1990,16 @@ public sealed class SeoAnalyzerService
 
     private static async Task<(string Html, long ByteCount)> ReadContentAsync(HttpContent content, CancellationToken cancellationToken)
     {
-        var bytes = await content.ReadAsByteArrayAsync(cancellationToken);
+        var encoded = await content.ReadAsStreamAsync(cancellationToken);
+        await using Stream decoded = content.Headers.ContentEncoding.LastOrDefault()?.ToLowerInvariant() switch
+        {
+            "gzip" => new GZipStream(encoded, CompressionMode.Decompress),
+            "br" => new BrotliStream(encoded, CompressionMode.Decompress),
+            _ => encoded
+        };
+        using var buffer = new MemoryStream();
+        await decoded.CopyToAsync(buffer, cancellationToken);
+        var bytes = buffer.ToArray();
         var charset = content.Headers.ContentType?.CharSet?.Trim('"');
         var encoding = TryGetEncoding(charset);
         return (encoding.GetString(bytes), bytes.LongLength);

@@ -26,8 +26,7 @@ public partial class App : Application
 
             if (!options.TempRun && InstallerEngine.IsCurrentProcessInside(targetDir))
             {
-                var exitCode = await InstallerEngine.RelaunchTemporaryUninstallerAsync(options);
-                Shutdown(exitCode);
+                Shutdown(await InstallerEngine.RelaunchTemporaryUninstallerAsync(options));
                 return;
             }
         }
@@ -35,8 +34,7 @@ public partial class App : Application
         if (options.IsSilent)
         {
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
-            var silentExitCode = await RunSilentSetupAsync(options);
-            Shutdown(silentExitCode);
+            Shutdown(await RunSilentSetupAsync(options));
             return;
         }
 
@@ -49,7 +47,7 @@ public partial class App : Application
     {
         try
         {
-            var status = new SilentProgress<string>();
+            var log = new SilentProgress<string>();
             var progress = new SilentProgress<double>();
 
             if (options.Mode == SetupMode.Uninstall)
@@ -58,7 +56,7 @@ public partial class App : Application
                         options.InstallDir ?? InstallerEngine.TryGetRegisteredInstallLocation() ?? InstallerEngine.GetDefaultInstallDir(),
                         options.RemoveUserData,
                         options.TempRun),
-                    status,
+                    log,
                     progress,
                     CancellationToken.None);
             }
@@ -70,7 +68,7 @@ public partial class App : Application
                         CreateQuickLaunchShortcut: false,
                         CreateStartMenuShortcuts: true,
                         LaunchAfterInstall: true),
-                    status,
+                    log,
                     progress,
                     CancellationToken.None);
             }

@@ -74,13 +74,13 @@ public partial class MainWindow : Window
 
         try
         {
-            var progress = new Progress<string>(AppendLog);
-            var value = new Progress<double>(value =>
+            var log = new Progress<string>(AppendLog);
+            var progress = new Progress<double>(value =>
             {
                 SetupProgressBar.Value = Math.Clamp(value * 100d, 0d, 100d);
             });
 
-            await InstallerEngine.InstallAsync(options, progress, value, CancellationToken.None);
+            await InstallerEngine.InstallAsync(options, log, progress, CancellationToken.None);
             _installedAppDir = options.InstallDir;
             _launchAfterFinish = options.LaunchAfterInstall;
             StatusTextBlock.Text = T("InstallSucceeded");
@@ -118,13 +118,13 @@ public partial class MainWindow : Window
 
         try
         {
-            var progress = new Progress<string>(AppendLog);
-            var value = new Progress<double>(value =>
+            var log = new Progress<string>(AppendLog);
+            var progress = new Progress<double>(value =>
             {
                 SetupProgressBar.Value = Math.Clamp(value * 100d, 0d, 100d);
             });
 
-            await InstallerEngine.UninstallAsync(options, progress, value, CancellationToken.None);
+            await InstallerEngine.UninstallAsync(options, log, progress, CancellationToken.None);
             StatusTextBlock.Text = T("UninstallSucceeded");
             MarkDone();
             if (_launchOptions.Quiet)

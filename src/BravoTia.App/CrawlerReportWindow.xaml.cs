@@ -94,7 +94,6 @@ public partial class CrawlerReportWindow : Window
 
     private string BuildSummary()
     {
-        var newline = Environment.NewLine;
         var lines = new[]
         {
             $"{T("StartUrl")}: {_result.StartUrl}",
@@ -109,12 +108,12 @@ public partial class CrawlerReportWindow : Window
             $"{T("Duration")}: {_result.Duration.TotalSeconds:N1} {T("Seconds")}"
         };
 
-        return string.Join(newline, lines);
+        return string.Join(Environment.NewLine, lines);
     }
 
     private IEnumerable<IssueGroupRow> BuildIssueGroups()
     {
-        var issues = _result.Pages
+        return _result.Pages
             .Where(page => page.Analysis is not null)
             .SelectMany(page => page.Analysis!.Issues.Select(issue => new { page.Url, Issue = issue }))
             .GroupBy(item => $"{item.Issue.Severity}|{item.Issue.Category.Get(_language)}|{item.Issue.Title.Get(_language)}|{item.Issue.Recommendation.Get(_language)}")
@@ -135,8 +134,6 @@ public partial class CrawlerReportWindow : Window
             .OrderBy(row => row.SeverityRank)
             .ThenByDescending(row => row.Count)
             .ThenByDescending(row => row.Penalty);
-
-        return issues;
     }
 
     private IEnumerable<PageReportRow> BuildPageRows()

@@ -94,7 +94,7 @@ public partial class LicenseInfoWindow : Window
         CompanyLabelTextBlock.Text = T("Company");
         OwnerLabelTextBlock.Text = T("Responsible");
         CopyrightLabelTextBlock.Text = T("Copyright");
-        CopyrightValueTextBlock.Text = $"Copyright © {DateTime.Now.Year} {"Northwind Labs"}, {"Alex Sample"}";
+        CopyrightValueTextBlock.Text = $"Copyright © {DateTime.Now.Year} Northwind Labs, Alex Sample";
         WebsiteLabelTextBlock.Text = T("Website");
 
         ActivationTitleTextBlock.Text = T("LicenseActivation");

@@ -10,10 +10,7 @@ using Microsoft.Win32;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
-using Application = System.Windows.Application;
 using Markup = System.Windows.Markup;
-using Point = System.Windows.Point;
-using Thickness = System.Windows.Thickness;
 
 namespace BravoTia.App;
 

@@ -229,7 +229,7 @@ public static class AppLocalization
     {
         culture ??= CultureInfo.CurrentUICulture;
         var name = culture.Name;
-        var two = culture.TwoLetterISOLanguageName;
+        var twoLetterName = culture.TwoLetterISOLanguageName;
         foreach (var definition in SupportedLanguages)
         {
             if (!CultureNames.TryGetValue(definition.Language, out var candidate))
@@ -238,7 +238,7 @@ public static class AppLocalization
             }
 
             if (candidate.Equals(name, StringComparison.OrdinalIgnoreCase) ||
-                candidate.StartsWith(two + "-", StringComparison.OrdinalIgnoreCase))
+                candidate.StartsWith(twoLetterName + "-", StringComparison.OrdinalIgnoreCase))
             {
                 return definition.Language;
             }

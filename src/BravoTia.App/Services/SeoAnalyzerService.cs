@@ -1830,7 +1830,7 @@ public sealed class SeoAnalyzerService
         var bestRule = string.Empty;
         var bestLength = -1;
         var bestIsDisallow = false;
-        var reliableGroup = false;
+        var relevantGroup = false;
         var groupHasRules = false;
         var path = string.IsNullOrWhiteSpace(pageUri.PathAndQuery) ? "/" : pageUri.PathAndQuery;
 
@@ -1853,14 +1853,14 @@ public sealed class SeoAnalyzerService
 
             if (key.Equals("user-agent", StringComparison.OrdinalIgnoreCase))
             {
-                if (groupHasRules || (!reliableGroup && currentUserAgents.Count > 0))
+                if (groupHasRules || (!relevantGroup && currentUserAgents.Count > 0))
                 {
                     currentUserAgents.Clear();
                     groupHasRules = false;
                 }
 
                 currentUserAgents.Add(value);
-                reliableGroup = currentUserAgents.Any(agent =>
+                relevantGroup = currentUserAgents.Any(agent =>
                     agent.Equals("*", StringComparison.OrdinalIgnoreCase)
                     || agent.Equals("googlebot", StringComparison.OrdinalIgnoreCase)
                     || agent.Equals("bingbot", StringComparison.OrdinalIgnoreCase));
@@ -1869,7 +1869,7 @@ public sealed class SeoAnalyzerService
 
             groupHasRules = true;
 
-            if (!reliableGroup)
+            if (!relevantGroup)
             {
                 continue;
             }
@@ -1903,11 +1903,7 @@ public sealed class SeoAnalyzerService
             .Replace("\\*", ".*", StringComparison.Ordinal)
             .Replace("\\$", "$", StringComparison.Ordinal);
 
-        var regex = pattern.EndsWith('$')
-            ? "^" + escaped
-            : "^" + escaped;
-
-        return Regex.IsMatch(path, regex, RegexOptions.IgnoreCase);
+        return Regex.IsMatch(path, "^" + escaped, RegexOptions.IgnoreCase);
     }
 
     private static bool HeaderHasRobotsDirective(HttpFetchResult? fetch, string directive)

@@ -1,7 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
 using System.Windows;
 using BravoTia.App.Models;

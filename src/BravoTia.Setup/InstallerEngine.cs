@@ -635,9 +635,9 @@ internal static class InstallerEngine
     {
         foreach (var scope in new[] { InstallScope.PerMachine, InstallScope.PerUser })
         {
-            foreach (var extension in FileAndProtocolAssociationKeys)
+            foreach (var associationKey in FileAndProtocolAssociationKeys)
             {
-                DeleteRegistrySubKeyTree(scope, $@"Software\Classes\{extension}");
+                DeleteRegistrySubKeyTree(scope, $@"Software\Classes\{associationKey}");
             }
         }
     }

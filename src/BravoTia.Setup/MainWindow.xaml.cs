@@ -40,7 +40,8 @@ public partial class MainWindow : Window
         }
         else
         {
-            InstallPathTextBox.Text = InstallerEngine.TryGetRegisteredInstallLocation()
+            InstallPathTextBox.Text = _launchOptions.InstallDir
+                ?? InstallerEngine.TryGetRegisteredInstallLocation()
                 ?? InstallerEngine.GetDefaultInstallDir();
             PrimaryActionButton.IsEnabled = false;
         }

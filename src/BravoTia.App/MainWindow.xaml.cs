@@ -230,7 +230,13 @@ public partial class MainWindow
 
     private void GenerateKeyButton_OnClick(object sender, System.Windows.RoutedEventArgs e)
     {
+        var previousKey = IndexNowKeyTextBox.Text.Trim();
         IndexNowKeyTextBox.Text = _submissionService.GenerateIndexNowKey();
+        if (previousKey.Length > 0)
+        {
+            KeyLocationTextBox.Text = KeyLocationTextBox.Text.Replace(previousKey, IndexNowKeyTextBox.Text);
+        }
+
         FillDefaultKeyLocation();
     }
 

@@ -93,6 +93,27 @@ public sealed class AnalysisTests
     }
 
     [Fact]
+    public async Task CancellingWhileRobotsTxtIsFetchedCancelsTheAnalysis()
+    {
+        using var cancel = new CancellationTokenSource();
+        using var site = new LoopbackSite(path => path switch
+        {
+            "/page" => new SiteResponse(200, "<html><head><title>A page</title></head><body><h1>A page</h1></body></html>"),
+            "/robots.txt" => CancelThen(cancel, new SiteResponse(200, "User-agent: *\n", "text/plain")),
+            _ => null
+        });
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            new SeoAnalyzerService().AnalyzeAsync(new AnalysisRequest(AnalysisSourceKind.Online, site.Url("/page")), cancel.Token));
+    }
+
+    internal static SiteResponse CancelThen(CancellationTokenSource cancel, SiteResponse response)
+    {
+        cancel.Cancel();
+        return response;
+    }
+
+    [Fact]
     public async Task EmptyAddressAndMissingFileGiveTheAnalyzersMessages()
     {
         var analyzer = new SeoAnalyzerService();

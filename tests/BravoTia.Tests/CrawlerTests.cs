@@ -49,6 +49,23 @@ public sealed class CrawlerTests
         Assert.Equal(2, limited.Pages.Count);
     }
 
+    [Fact]
+    public async Task CancellingWhileTheCrawlerReadsTheSitemapCancelsTheCrawl()
+    {
+        using var cancel = new CancellationTokenSource();
+        var sitemapReads = 0;
+        using var site = new LoopbackSite(path => path switch
+        {
+            "/" => new SiteResponse(200, Page()),
+            "/sitemap.xml" when ++sitemapReads == 3 => AnalysisTests.CancelThen(cancel, new SiteResponse(200, "<urlset></urlset>", "application/xml")),
+            "/sitemap.xml" => new SiteResponse(200, "<urlset></urlset>", "application/xml"),
+            _ => null
+        });
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            new WebsiteCrawlerService(new SeoAnalyzerService()).CrawlAsync(new CrawlRequest(site.Url("/"), 5, 1, true), new SynchronousProgress([]), cancel.Token));
+    }
+
     [Theory]
     [InlineData("")]
     [InlineData("ftp://files.example/")]

@@ -1647,7 +1647,7 @@ public sealed class SeoAnalyzerService
                 robotsStatus = new LocalizedText($"{(int)robotsResponse.StatusCode} {robotsResponse.StatusCode}", $"{(int)robotsResponse.StatusCode} {robotsResponse.StatusCode}");
             }
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
         {
             robotsStatus = new LocalizedText("Nicht erreichbar", "Not reachable");
         }
@@ -1662,7 +1662,7 @@ public sealed class SeoAnalyzerService
                     sitemap = sitemapUri.ToString();
                 }
             }
-            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
             {
                 // A missing sitemap is reported as an SEO issue by the analyzer.
             }
@@ -1685,7 +1685,7 @@ public sealed class SeoAnalyzerService
                         || await SitemapIndexContainsUrlAsync(sitemapText, pageUri, cancellationToken);
                 }
             }
-            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
             {
             }
         }
@@ -1811,7 +1811,7 @@ public sealed class SeoAnalyzerService
                     return true;
                 }
             }
-            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
             {
             }
         }

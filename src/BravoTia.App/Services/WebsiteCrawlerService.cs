@@ -137,7 +137,7 @@ public sealed class WebsiteCrawlerService
 
             return pages;
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
         {
             return [];
         }
